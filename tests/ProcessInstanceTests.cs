@@ -1,0 +1,32 @@
+using System.Data;
+using Xunit;
+
+namespace altaTec.WorkFlow.Tests
+{
+    public class ProcessInstanceTests : WorkFlowTest
+    {
+        [Fact]
+        public void CreateNewInstanceWritesInstanceAndFirstActivity()
+        {
+            AddProcess("P1", "[#GetValueByDesc(Applicant)#]报销[#GetValueByDesc(Amount)#]");
+            AddActivity("A1", "P1", "Fill", "StartNode1;", "End;");
+            AddActivity("A2", "P1", "End", "Fill;", "", "2");
+            AddRecord("R1", "王五", 350);
+            ProcessDefinition definition = new ProcessDefinition(db, "P1");
+
+            ActivityInstance first = new ProcessInstance(db, definition).CreateNewInstance("R1", "U3");
+
+            DataRow row = db.ExecuteTable("select * from _WF_ProcessInstances").Rows[0];
+            Assert.Equal("王五报销350", row["Description"]);
+            Assert.Equal(new object[] { "P1", "R1", "U3", 0L }, new[] { row["ProcDefiID"], row["RecordID"], row["CreatorID"], row["State"] });
+            DataRow activity = db.ExecuteTable("select * from _WF_ActivityInstances").Rows[0];
+            Assert.Equal(new object[] { first.InstanceInfo.ID, row["ProcInstID"], "A1", "Fill" },
+                new[] { activity["ActiInstID"], activity["ProcInstID"], activity["ActiDefiID"], activity["Name"] });
+
+            ProcessInstance loaded = new ProcessInstance(db, definition, "R1");
+            Assert.Equal(row["ProcInstID"], loaded.InstanceInfo.ID);
+            Assert.Equal("王五", loaded.BusinessDataRow["Applicant"]);
+            Assert.Equal("王五报销350", loaded.GetInstanceDescription());
+        }
+    }
+}

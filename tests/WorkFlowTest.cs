@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using altaTec.Data;
+using SqlServerStandIn;
+using Xunit;
+
+// 各测试共用 eDbOperator 的静态默认连接，不能并行运行
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace altaTec.WorkFlow.Tests
+{
+    /// <summary>
+    /// 测试基类：新的内存数据库，建好 schema.sql 的表和业务表 Expense（数据实体 E1）
+    /// </summary>
+    public abstract class WorkFlowTest : IDisposable
+    {
+        private SqlServerConnection connection = new SqlServerConnection("Data Source=:memory:");
+        protected eDbOperator db;
+
+        protected WorkFlowTest()
+        {
+            eDbOperator.DefaultConnection = connection;
+            db = new eDbOperator();
+            db.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
+            db.ExecuteNonQuery("create table Expense (ID varchar(50) primary key, Applicant varchar(50), Amount int, DeptID varchar(50))");
+            db.ExecuteNonQuery("insert into _DataEntities (EntityID,ObjectID,PrimaryKey) values ('E1','Expense','ID')");
+        }
+
+        protected void AddProcess(string id, string description, string inputXml = "")
+        {
+            db.ExecuteNonQuery("insert into _C01 (C00,C01,C02,C03,C11) values (@p0,@p0,@p1,'E1',@p2)", id, description, inputXml);
+        }
+
+        protected void AddActivity(string id, string processId, string name, string incoming, string outgoing,
+            string nodeType = "0", string roles = "", string condition = "", string organizations = "", string subProcess = "")
+        {
+            db.ExecuteNonQuery("insert into _C02 (C00,C01,C02,C03,C04,C05,C06,C07,C08,C09,C15,C16,C21,C22,C23)"
+                + " values (@p0,@p1,@p2,@p2,@p3,@p4,'',@p5,0,0,'',@p6,@p7,@p8,@p9)",
+                id, processId, name, incoming, outgoing, nodeType, roles, condition, organizations, subProcess);
+        }
+
+        protected void AddRecord(string id, string applicant, int amount, string deptId = null)
+        {
+            db.ExecuteNonQuery("insert into Expense (ID,Applicant,Amount,DeptID) values (@p0,@p1,@p2,@p3)", id, applicant, amount, deptId);
+        }
+
+        public void Dispose()
+        {
+            connection.Dispose();
+        }
+    }
+}
