@@ -155,7 +155,7 @@ namespace altaTec.WorkFlow
         //生成输出活动
         public void CreateOutgoingActivities(string operatorId)
         {
-            IList<ActivityInstance> outputActivityInstances = new List<ActivityInstance>();
+            outgoingActivities = new List<ActivityInstance>();
             IList<ActivityDefinitionInfo> outputActivityDefinitions = DefinitionInfo.OutgoingActivities;
             int count = outputActivityDefinitions.Count;
             ActivityInstance outputActInst = null;

@@ -279,7 +279,7 @@ namespace altaTec.WorkFlow
         {
             altaTec.DAL.DataEntityManager manager = new altaTec.DAL.DataEntityManager();
             // A fresh entity is built here instead of using the cached Entity property.
-            altaTec.Design.DataEntity entity = manager.CreateDataEntity(definition.Info.DataEntityID, dbOperator);
+            altaTec.Design.DataEntity entity = manager.CreateDataEntity(Definition.Info.DataEntityID, dbOperator);
 
             string sql = entity.Sql + " where " + entity.GetRealPrimaryKey() 
                 + "='" + SqlEscape(instanceInfo.RecordID) + "'";
@@ -373,7 +373,7 @@ namespace altaTec.WorkFlow
                 if (entity == null)
                 {
                     altaTec.DAL.DataEntityManager manager = new altaTec.DAL.DataEntityManager();
-                    entity = manager.CreateDataEntity(definition.Info.DataEntityID, this.dbOperator);
+                    entity = manager.CreateDataEntity(Definition.Info.DataEntityID, this.dbOperator);
                 }
 
                 return entity;

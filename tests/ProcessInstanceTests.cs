@@ -28,5 +28,17 @@ namespace altaTec.WorkFlow.Tests
             Assert.Equal("王五", loaded.BusinessDataRow["Applicant"]);
             Assert.Equal("王五报销350", loaded.GetInstanceDescription());
         }
+
+        [Fact]
+        public void InstanceLoadedByIdReadsItsBusinessRecord()
+        {
+            AddProcess("P1", "[#GetValueByDesc(Applicant)#]");
+            AddActivity("A1", "P1", "Fill", "StartNode1;", "");
+            AddRecord("R1", "王五", 350);
+            string id = new ProcessInstance(db, new ProcessDefinition(db, "P1")).CreateNewInstance("R1", "U3").InstanceInfo.ProcessInstanceID;
+
+            Assert.Equal(350L, new ProcessInstance(db, id).BusinessDataRow["Amount"]);
+            Assert.Equal("王五", new ProcessInstance(db, id).GetInstanceDescription());
+        }
     }
 }
