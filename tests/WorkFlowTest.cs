@@ -44,6 +44,19 @@ namespace altaTec.WorkFlow.Tests
             db.ExecuteNonQuery("insert into Expense (ID,Applicant,Amount,DeptID) values (@p0,@p1,@p2,@p3)", id, applicant, amount, deptId);
         }
 
+        /// <summary>
+        /// 流程 P1：Fill 之后是 Check 和 Pay；在记录 R1 上由 U3 启动，返回首个活动
+        /// </summary>
+        protected ActivityInstance StartFillCheckPay()
+        {
+            AddProcess("P1", "");
+            AddActivity("A1", "P1", "Fill", "StartNode1;", "Check;Pay;");
+            AddActivity("A2", "P1", "Check", "Fill;", "");
+            AddActivity("A3", "P1", "Pay", "Fill;", "");
+            AddRecord("R1", "王五", 350);
+            return new ProcessInstance(db, new ProcessDefinition(db, "P1")).CreateNewInstance("R1", "U3");
+        }
+
         public void Dispose()
         {
             connection.Dispose();
