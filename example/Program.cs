@@ -19,21 +19,21 @@ class Program
         db.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
 
         // 流程定义：填写报销单 -> 部门审批（角色 R1）-> 结束
-        db.ExecuteNonQuery("insert into _C01 (C00,C01,C02,C03,C11) values (@p0,@p1,@p2,@p3,'')",
-            "P1", "费用报销", "[#GetValueByDesc(Applicant)#]的报销单，金额[#GetValueByDesc(Amount)#]元", "E1");
+        db.ExecuteNonQuery("insert into _C01 (C00,C01,C02,C03,C11) values (@p0,@p1,@p2,@p3,@p4)",
+            "P1", "费用报销", "[#GetValueByDesc(Applicant)#]的报销单，金额[#GetValueByDesc(Amount)#]元", "E1", "");
         string activity = "insert into _C02 (C00,C01,C02,C03,C04,C05,C06,C07,C08,C09,C15,C16,C21,C22,C23)"
-            + " values (@p0,'P1',@p1,@p2,@p3,@p4,'',@p5,0,0,'',@p6,'','','')";
-        db.ExecuteNonQuery(activity, "A1", "填写报销单", "ManualNode1", "StartNode1;", "ManualNode2;", "0", "");
-        db.ExecuteNonQuery(activity, "A2", "部门审批", "ManualNode2", "ManualNode1;", "EndNode1;", "0", "R1");
-        db.ExecuteNonQuery(activity, "A3", "结束", "EndNode1", "ManualNode2;", "", "2", "");
-        db.ExecuteNonQuery("insert into _C03 (C00,C01) values ('A2','R1')");
+            + " values (@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p8,@p6,@p9,@p6,@p6,@p6)";
+        db.ExecuteNonQuery(activity, "A1", "P1", "填写报销单", "ManualNode1", "StartNode1;", "ManualNode2;", "", "0", 0, "");
+        db.ExecuteNonQuery(activity, "A2", "P1", "部门审批", "ManualNode2", "ManualNode1;", "EndNode1;", "", "0", 0, "R1");
+        db.ExecuteNonQuery(activity, "A3", "P1", "结束", "EndNode1", "ManualNode2;", "", "", "2", 0, "");
+        db.ExecuteNonQuery("insert into _C03 (C00,C01) values (@p0,@p1)", "A2", "R1");
 
         // 业务表和它的一条记录；两个拥有角色 R1 的用户
         db.ExecuteNonQuery("create table Expense (ID varchar(50) primary key, Applicant varchar(50), Amount int)");
         db.ExecuteNonQuery("insert into Expense (ID,Applicant,Amount) values (@p0,@p1,@p2)", "R001", "王五", 350);
-        db.ExecuteNonQuery("insert into _DataEntities (EntityID,ObjectID,PrimaryKey) values ('E1','Expense','ID')");
-        db.ExecuteNonQuery("insert into _Users (UserID,UserName) values ('U1','张三'),('U2','李四'),('U3','王五')");
-        db.ExecuteNonQuery("insert into _User_Roles (UserID,RoleID) values ('U1','R1'),('U2','R1')");
+        db.ExecuteNonQuery("insert into _DataEntities (EntityID,ObjectID,PrimaryKey) values (@p0,@p1,@p2)", "E1", "Expense", "ID");
+        db.ExecuteNonQuery("insert into _Users (UserID,UserName) values (@p0,@p1),(@p2,@p3),(@p4,@p5)", "U1", "张三", "U2", "李四", "U3", "王五");
+        db.ExecuteNonQuery("insert into _User_Roles (UserID,RoleID) values (@p0,@p1),(@p2,@p1)", "U1", "R1", "U2");
 
         // 在业务记录上启动流程实例
         ProcessDefinition definition = new ProcessDefinition(db, "P1");

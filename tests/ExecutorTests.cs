@@ -13,11 +13,11 @@ namespace altaTec.WorkFlow.Tests
             AddProcess("P1", "");
             AddActivity("A1", "P1", "Fill", "StartNode1;", "Check;");
             AddActivity("A2", "P1", "Check", "Fill;", "", roles: "R1,R2");
-            db.ExecuteNonQuery("insert into _C03 (C00,C01) values ('A2','R1'),('A2','R2')");
-            db.ExecuteNonQuery("insert into _Users (UserID,UserName) values ('U1','张三'),('U2','李四'),('U3','王五'),('U6','赵六')");
-            db.ExecuteNonQuery("insert into _User_Roles (UserID,RoleID) values ('U1','R1'),('U2','R2'),('U3','R1'),('U6','R3')");
-            db.ExecuteNonQuery("insert into _User_Dept_Cache (UserID,DeptID) values ('U1','D1'),('U3','D1'),('U6','D1'),('U2','D2'),('U3','D2'),('U1','D3')");
-            db.ExecuteNonQuery("insert into _Departments (DeptID,TypeName) values ('D1','科室'),('D2','处室'),('D3','组')");
+            InsertRows("_C03 (C00,C01)", 2, "A2", "R1", "A2", "R2");
+            InsertRows("_Users (UserID,UserName)", 2, "U1", "张三", "U2", "李四", "U3", "王五", "U6", "赵六");
+            InsertRows("_User_Roles (UserID,RoleID)", 2, "U1", "R1", "U2", "R2", "U3", "R1", "U6", "R3");
+            InsertRows("_User_Dept_Cache (UserID,DeptID)", 2, "U1", "D1", "U3", "D1", "U6", "D1", "U2", "D2", "U3", "D2", "U1", "D3");
+            InsertRows("_Departments (DeptID,TypeName)", 2, "D1", "科室", "D2", "处室", "D3", "组");
             AddRecord("R1", "王五", 350, "D3");
             ActivityInstance first = new ProcessInstance(db, new ProcessDefinition(db, "P1")).CreateNewInstance("R1", "U3");
             checkId = first.GetOutgoingActivities("U3")[0].InstanceInfo.ID;
@@ -25,7 +25,7 @@ namespace altaTec.WorkFlow.Tests
 
         private string Executors(string condition)
         {
-            db.ExecuteNonQuery("update _C02 set C21=@p0 where C00='A2'", condition);
+            db.ExecuteNonQuery("update _C02 set C21=@p0 where C00=@p1", condition, "A2");
             return string.Join(",", new ActivityInstance(db, checkId).GetExecutors().Select(u => u.ID + u.Name).OrderBy(u => u));
         }
 
@@ -38,7 +38,7 @@ namespace altaTec.WorkFlow.Tests
         [Fact]
         public void OrganizationOfTheInstanceNarrowsTheExecutors()
         {
-            db.ExecuteNonQuery("update _WF_ActivityInstances set OrgID='D2' where ActiInstID=@p0", checkId);
+            db.ExecuteNonQuery("update _WF_ActivityInstances set OrgID=@p0 where ActiInstID=@p1", "D2", checkId);
 
             Assert.Equal("U2李四,U3王五", Executors("[#creatorfilter#]"));
         }

@@ -12,7 +12,7 @@ namespace altaTec.WorkFlow.Tests
             AddActivity("A2", "P1", "Check", "Fill;", "End;", subProcess: "<sub mode=\"0\" id=\"SP\"><p desc=\"金额\" type=\"f\" name=\"Amount\"/></sub>");
             AddActivity("A1", "P1", "Fill", "StartNode1;", "Check;End;");
             AddActivity("A3", "P1", "End", "Fill;Check;", "", "2");
-            db.ExecuteNonQuery("update _C02 set C06='Fill;', C15='B01;B02;' where C00='A2'");
+            db.ExecuteNonQuery("update _C02 set C06=@p0, C15=@p1 where C00=@p2", "Fill;", "B01;B02;", "A2");
 
             ProcessDefinition definition = new ProcessDefinition(db, "P1");
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using altaTec.Data;
 using SqlServerStandIn;
 using Xunit;
@@ -23,20 +24,30 @@ namespace altaTec.WorkFlow.Tests
             db = new eDbOperator();
             db.ExecuteNonQuery(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
             db.ExecuteNonQuery("create table Expense (ID varchar(50) primary key, Applicant varchar(50), Amount int, DeptID varchar(50))");
-            db.ExecuteNonQuery("insert into _DataEntities (EntityID,ObjectID,PrimaryKey) values ('E1','Expense','ID')");
+            InsertRows("_DataEntities (EntityID,ObjectID,PrimaryKey)", 3, "E1", "Expense", "ID");
         }
 
         protected void AddProcess(string id, string description, string inputXml = "")
         {
-            db.ExecuteNonQuery("insert into _C01 (C00,C01,C02,C03,C11) values (@p0,@p0,@p1,'E1',@p2)", id, description, inputXml);
+            db.ExecuteNonQuery("insert into _C01 (C00,C01,C02,C03,C11) values (@p0,@p0,@p1,@p2,@p3)", id, description, "E1", inputXml);
         }
 
         protected void AddActivity(string id, string processId, string name, string incoming, string outgoing,
             string nodeType = "0", string roles = "", string condition = "", string organizations = "", string subProcess = "")
         {
             db.ExecuteNonQuery("insert into _C02 (C00,C01,C02,C03,C04,C05,C06,C07,C08,C09,C15,C16,C21,C22,C23)"
-                + " values (@p0,@p1,@p2,@p2,@p3,@p4,'',@p5,0,0,'',@p6,@p7,@p8,@p9)",
-                id, processId, name, incoming, outgoing, nodeType, roles, condition, organizations, subProcess);
+                + " values (@p0,@p1,@p2,@p2,@p3,@p4,@p10,@p5,@p11,@p11,@p10,@p6,@p7,@p8,@p9)",
+                id, processId, name, incoming, outgoing, nodeType, roles, condition, organizations, subProcess, "", 0);
+        }
+
+        /// <summary>
+        /// 向表插入若干行，每行columns个值
+        /// </summary>
+        protected void InsertRows(string table, int columns, params object[] values)
+        {
+            string rows = string.Join(",", Enumerable.Range(0, values.Length / columns)
+                .Select(r => "(" + string.Join(",", Enumerable.Range(r * columns, columns).Select(i => "@p" + i)) + ")"));
+            db.ExecuteNonQuery("insert into " + table + " values " + rows, values);
         }
 
         protected void AddRecord(string id, string applicant, int amount, string deptId = null)
