@@ -234,7 +234,7 @@ namespace altaTec.WorkFlow
                 sql = " and a.UserID in (" + ParseRoleFilter(definitionInfo.ExecutorFilterCondition) + ") ";
             if (InstanceInfo.OrganizationID != null)
             {
-                sql = " and a.userid in (select UserID from _User_Dept_Cache where DeptID='" + SqlEscape(InstanceInfo.OrganizationID) + "')";
+                sql += " and a.userid in (select UserID from _User_Dept_Cache where DeptID='" + SqlEscape(InstanceInfo.OrganizationID) + "')";
             }
 
             sql = "select distinct a.UserID,a.UserName from _Users a,_User_Roles b,_C03 c where a.UserID=b.UserID and b.RoleID=c.C01 and c.C00='" + SqlEscape(definitionInfo.ID) + "' and b.RoleID in ('" + SqlEscape(definitionInfo.ExecutorRoleIDList).Replace(",", "','") + "')" + sql;

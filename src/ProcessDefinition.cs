@@ -47,9 +47,9 @@ namespace altaTec.WorkFlow
                 foreach (string name in activities.Keys)
                 {
                     actInfo = activities[name];
-                    if (IsFirstActivitiy(actInfo)) break;
+                    if (IsFirstActivitiy(actInfo)) return actInfo;
                 }
-                return actInfo;
+                return null;
             }
         }
 
@@ -64,9 +64,9 @@ namespace altaTec.WorkFlow
             foreach (string name in activities.Keys)
             {
                 info = activities[name];
-                if (info.ID == activityId) break;
+                if (info.ID == activityId) return info;
             }
-            return info;
+            return null;
         }
 
         public IDictionary<string, ActivityDefinitionInfo> Activities

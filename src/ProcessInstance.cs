@@ -303,14 +303,14 @@ namespace altaTec.WorkFlow
                     string tagFunc = altaTec.DAL.Helper.GetTagFunction(tag);
                     string tagParams = altaTec.DAL.Helper.GetTagParas(tag);
 
-                    // For an unknown function, replaceTxt keeps the value from the previous tag.
-                    // On the first tag it is null, and the tag is then removed.
+                    // A tag with an unknown function is removed.
                     switch (tagFunc)
                     {
                         case "GetValueByDesc":
                             replaceTxt = DataTableTagReplace(dt, tagParams);
                             break;
                         default:
+                            replaceTxt = null;
                             break;
                     }
 

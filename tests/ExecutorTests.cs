@@ -40,7 +40,8 @@ namespace altaTec.WorkFlow.Tests
         {
             db.ExecuteNonQuery("update _WF_ActivityInstances set OrgID=@p0 where ActiInstID=@p1", "D2", checkId);
 
-            Assert.Equal("U2李四,U3王五", Executors("[#creatorfilter#]"));
+            Assert.Equal("U2李四,U3王五", Executors(""));
+            Assert.Equal("U3王五", Executors("[#creatorfilter#]"));
         }
 
         [Theory]

@@ -19,6 +19,7 @@ namespace altaTec.WorkFlow.Tests
             Assert.Equal("报销", definition.Info.Description);
             Assert.Equal("A1", definition.FirstActivity.ID);
             Assert.Equal("Check", definition.FindActivity("A2").Name);
+            Assert.Null(definition.FindActivity("A9"));
             ActivityDefinitionInfo check = definition.Activities["Check"];
             Assert.Equal(new[] { "A2", "A3" }, definition.Activities["Fill"].OutgoingActivities.Select(a => a.ID));
             Assert.Equal(new[] { "A1", "A2" }, definition.Activities["End"].IncomingActivities.Select(a => a.ID));
