@@ -4,7 +4,6 @@ using altaTec.Data;
 using System.Data;
 using altaTec.DAL;
 using altaTec.Design;
-using altaTec.Organization;
 
 namespace altaTec.WorkFlow
 {
@@ -164,13 +163,11 @@ namespace altaTec.WorkFlow
             ProcessInstance processInstance = null;
             string ids = "";
             string orgId;
-            altaTec.Organization.DepartmentManager departmentManager = new altaTec.Organization.DepartmentManager("");
             for (int i = 0; i < count; i++)
             {
                 orgId = outputActivityDefinitions[i].DistributeOrganizations;
                 if (orgId == "")
                 {
-                    string id = altaTec.DAL.Helper.GetGuid();
                     outputActInst = new ActivityInstance(dbOperator, process);
                     outputActInst.CreateInstanceInfo();
                     outputActInst.InstanceInfo.DefinitionID = outputActivityDefinitions[i].ID;

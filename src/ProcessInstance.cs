@@ -174,8 +174,6 @@ namespace altaTec.WorkFlow
         /// <returns>首个活动实例</returns>
         public ActivityInstance CreateNewInstance(string recordId, string userID)
         {
-            string definitionId = this.definition.Info.ID;
-
             // Description must be computed after RecordID is set, because the lookup filters the
             // business table by RecordID. It must also be computed before SaveInfo, which writes
             // it in the insert.

@@ -117,8 +117,7 @@ namespace altaTec.WorkFlow
                 workTaskId = altaTec.DAL.Helper.GetGuid();
                 string sql = "insert into _WF_Tasks (TaskID,ProcInstID,Receiver,Creator,CreationTime,ActiInstID,FromActiInstID,IncomingType) values ";
                 sql = sql + "('" + SqlEscape(workTaskId) + "','" + SqlEscape(processInstanceId) + "','" + SqlEscape(receiver) + "','" + SqlEscape(creator) + "',getdate(),'" + SqlEscape(ActivityInstanceID) + "'," + (fromActivityInstanceId == null ? "null" : "'" + SqlEscape(fromActivityInstanceId) + "'") + ",'" + SqlEscape(incomingType) + "')";
-                int result = dbOperator.ExecuteNonQuery(sql);
-
+                dbOperator.ExecuteNonQuery(sql);
             }
         }
 
