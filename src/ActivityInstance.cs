@@ -162,11 +162,11 @@ namespace altaTec.WorkFlow
             ProcessDefinition processDefinition = null;
             ProcessInstance processInstance = null;
             string ids = "";
-            string orgId;
+            string orgIdList;
             for (int i = 0; i < count; i++)
             {
-                orgId = outputActivityDefinitions[i].DistributeOrganizations;
-                if (orgId == "")
+                orgIdList = outputActivityDefinitions[i].DistributeOrganizations;
+                if (orgIdList == "")
                 {
                     outputActInst = new ActivityInstance(dbOperator, process);
                     outputActInst.CreateInstanceInfo();
@@ -178,7 +178,7 @@ namespace altaTec.WorkFlow
                 }
                 else
                 {
-                    string[] orgIds = orgId.Split(',');
+                    string[] orgIds = orgIdList.Split(',');
                     for (int j = 0; j < orgIds.Length; j++)
                     {
                         outputActInst = new ActivityInstance(dbOperator, process);

@@ -439,7 +439,7 @@ namespace altaTec.WorkFlow
         }
 
         /// <summary>
-        /// 流程实例ID
+        /// 活动实例ID
         /// </summary>
         public string ID
         {

@@ -286,9 +286,9 @@ namespace altaTec.WorkFlow
             string instanceDesc = definition.Info.Description;
             // Tags are written as [#Function(params)#]. The loop keeps going until no "[#"
             // remains, or until no "#]" can be found.
-            int tagNum = instanceDesc.IndexOf("[#");
+            int tagStart = instanceDesc.IndexOf("[#");
             string replaceTxt = null;
-            if (tagNum != -1)
+            if (tagStart != -1)
             {
                 do
                 {
@@ -296,8 +296,8 @@ namespace altaTec.WorkFlow
                     if (end == -1) break;
 
                     // The tag text sits between the first "[#" and the first "#]". For "A[#f#]B",
-                    // tagNum is 1 and end is 4, so tag is "f".
-                    string tag = instanceDesc.Substring(tagNum + 2, end - tagNum - 2);
+                    // tagStart is 1 and end is 4, so tag is "f".
+                    string tag = instanceDesc.Substring(tagStart + 2, end - tagStart - 2);
                     string tagFunc = altaTec.DAL.Helper.GetTagFunction(tag);
                     string tagParams = altaTec.DAL.Helper.GetTagParas(tag);
 
@@ -315,9 +315,9 @@ namespace altaTec.WorkFlow
                     // Every occurrence of the same tag is replaced at once, so repeated tags are
                     // resolved only once.
                     instanceDesc = instanceDesc.Replace("[#" + tag + "#]", replaceTxt);
-                    tagNum = instanceDesc.IndexOf("[#");
+                    tagStart = instanceDesc.IndexOf("[#");
                 }
-                while (tagNum != -1) ;
+                while (tagStart != -1) ;
             }
 
             return instanceDesc;
@@ -391,10 +391,10 @@ namespace altaTec.WorkFlow
             // The condition string ends with ';', so the last split element is empty and is
             // skipped by using Length - 1. Condition i must line up with OutgoingActivities[i].
             string[] conditions = node.SplitCondition.Split(';');
-            string condition, table;
+            string condition, countSql;
             DataTable condResult = null;
             int index = 0, count = conditions.Length - 1;
-            table = "select count(*) from " + this.Entity.ObjectID + " where "
+            countSql = "select count(*) from " + this.Entity.ObjectID + " where "
                 + this.Entity.GetRealPrimaryKey() + "='" + SqlEscape(this.instanceInfo.RecordID) + "'";
             while (index < count)
             {
@@ -409,7 +409,7 @@ namespace altaTec.WorkFlow
 
                 // The condition is appended as raw SQL to a count query limited to this instance's
                 // record.
-                condition = table + " and (" + condition + ")";
+                condition = countSql + " and (" + condition + ")";
                 condResult = dbOperator.ExecuteTable(condition);
 
                 // A nonzero count means the record satisfies the condition, so that branch is
